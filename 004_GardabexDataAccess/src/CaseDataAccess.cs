@@ -244,8 +244,8 @@ namespace Gardabex.DataAccess
       // Returns the name for one exact id and version pair.
       object result = db.ExecuteScalar(dbCommand);
       
-      // If no row matches, result is null and this line throws a NullReferenceException.
-      return result.ToString();
+      // If no row matches, result is null and null is returned.
+      return result == null ? null : result.ToString();
     }
 
 

@@ -1,4 +1,5 @@
 namespace Gardabex.Datatypes {
+    public partial class Constants {
     /// <summary>
     /// Tipos de origen de datos para un control extendido.
     /// </summary>
@@ -6,14 +7,15 @@ namespace Gardabex.Datatypes {
         /// <summary>
         /// Fuente de datos de tipo SQL.
         /// </summary>
-        SQL = 1,
+        SQLQuery = 1,
         /// <summary>
         /// Fuente de datos desde un servicio web.
         /// </summary>
-        WebServices = 2,
+        WebService = 2,
         /// <summary>
         /// Fuente de datos desde entrada manual.
         /// </summary>
-        DataEntry = 3
+        Xml = 3
+    }
     }
 }

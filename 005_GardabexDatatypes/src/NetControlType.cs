@@ -1,4 +1,5 @@
 namespace Gardabex.Datatypes {
+    public partial class Constants {
     /// <summary>
     /// Tipos de Control ASP.Net asociados a datos extendidos de un caso.
     /// </summary>
@@ -6,15 +7,15 @@ namespace Gardabex.Datatypes {
         /// <summary>
         /// Textbox control.
         /// </summary>
-        Textbox = 1,
+        TextBox = 1,
         /// <summary>
         /// ComboBox control.
         /// </summary>
-        ComboBox = 2,
+        DropDownList = 2,
         /// <summary>
         /// Calendar control.
         /// </summary>
-        Calendar = 3,
+        CalendarControl = 3,
         /// <summary>
         /// RadioButtonList control.
         /// </summary>
@@ -22,10 +23,11 @@ namespace Gardabex.Datatypes {
         /// <summary>
         /// CheckBoxList control.
         /// </summary>
-        CheckBoxList = 5,
+        CheckboxList = 5,
         /// <summary>
         /// TextArea control.
         /// </summary>
-        TextArea = 6
+        MultiLineTextbox = 6
+    }
     }
 }
