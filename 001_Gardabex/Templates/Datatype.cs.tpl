@@ -1,0 +1,11 @@
+using System;
+using System.Xml.Serialization;
+
+namespace Gardabex.Datatypes
+{
+    [Serializable]
+    public class <#DatatypeName#>
+    {<#ExtensionDataProperties#>
+        public <#DatatypeName#>() {}
+    }<#ExtensionDataClasses#>
+}
