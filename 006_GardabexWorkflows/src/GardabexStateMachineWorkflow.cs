@@ -8,7 +8,7 @@ using System.Workflow.ComponentModel.Serialization;
 using System.Workflow.Runtime;
 using Gardabex.Datatypes;
 using Gardabex.Exceptions;
-using Gardabex.Workflows.Activities;
+using Gardabex.Workflows.ActivityLibrary;
 
 
 namespace Gardabex.Workflows

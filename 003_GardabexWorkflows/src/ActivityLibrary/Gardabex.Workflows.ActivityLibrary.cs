@@ -15,8 +15,8 @@ using Gardabex.Exceptions;
 
 namespace Gardabex.Workflows.ActivityLibrary {
     /// <summary>
-    /// Waits for an event on ICaseManagementLocalService; the event it subscribes to is whatever
-    /// EventName returns, not the class name.
+    /// Waits for the CaseCreated event on ICaseManagementLocalService and stores the new case
+    /// before the event is passed on.
     /// </summary>
     public class HandleCaseOpenedEvent : HandleExternalEventActivity {
         [System.Diagnostics.DebuggerNonUserCode()]
@@ -30,7 +30,7 @@ namespace Gardabex.Workflows.ActivityLibrary {
 
         public override string EventName {
             get {
-                return "CaseUpdated";
+                return "CaseCreated";
             }
         }
 
@@ -46,6 +46,7 @@ namespace Gardabex.Workflows.ActivityLibrary {
         /// </summary>
         protected override void OnInvoked(EventArgs e) {
             CaseEventArgs ce = (CaseEventArgs)e;
+            this.PersistCaseData(ce.Case);
 
             base.OnInvoked(e);
         }
