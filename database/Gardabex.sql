@@ -6,7 +6,7 @@
 CREATE TABLE Cases (
   IDTicket INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   WorkflowInstanceId VARCHAR(50) NOT NULL,
-  OpenedDate DATETIME NOT NULL,
+  OpenedDate DATETIME(3) NOT NULL,
   Priority VARCHAR(50) NOT NULL,
   PriorityType VARCHAR(50) NOT NULL,
   Requester VARCHAR(100) NOT NULL,
@@ -139,7 +139,7 @@ BEGIN
   INSERT INTO Cases (WorkflowInstanceId, OpenedDate, Priority, PriorityType, Requester, CaseStatus,
     IDCaseType, Subject, IncidentType, Description, Estatus, StreetAddress, Village, ZipCode,
     Solution, CaseTypeVersion, ExtendedData)
-  VALUES (WorkflowInstanceId, NOW(), COALESCE(Priority, ''), COALESCE(PriorityType, ''),
+  VALUES (WorkflowInstanceId, NOW(3), COALESCE(Priority, ''), COALESCE(PriorityType, ''),
     COALESCE(Requester, ''), COALESCE(CaseStatus, ''), COALESCE(IDCaseType, ''), COALESCE(Subject, ''),
     COALESCE(IncidentType, ''), COALESCE(Description, ''), COALESCE(Estatus, ''),
     COALESCE(StreetAddress, ''), COALESCE(Village, ''), COALESCE(ZipCode, ''), Solution,

@@ -116,12 +116,24 @@ namespace Gardabex.Tests
         [Fact]
         public void WebServiceEnumerationValuesComeFromTheLookupService()
         {
-            DataTable values = admin.ListEnumerationValues(NewEnumeration(Constants.DataSourceType.WebService,
-                "WSDL=http://127.0.0.1:8732/LookupService.asmx?WSDL,OP=GetLookupValues,SOAPable=LookupService"));
-            Assert.Equal(new string[] { "LOW", "MED", "HIGH" }, Column(values, 0));
+            string[] values = (string[])TestDb.InNewDomain(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, ListLookupServiceValues);
+            Assert.Equal(new string[] { "LOW", "MED", "HIGH", typeof(ArgumentException).FullName }, values);
+        }
 
-            Assert.Throws<ArgumentException>(() => admin.ListEnumerationValues(NewEnumeration(Constants.DataSourceType.WebService,
-                "WSDL=http://127.0.0.1:8732/LookupService.asmx?WSDL,OP=GetLookupValues")));
+        private static void ListLookupServiceValues()
+        {
+            string wsdl = "WSDL=http://127.0.0.1:8732/LookupService.asmx?WSDL,OP=GetLookupValues";
+            AdministrationManager admin = new AdministrationManager();
+            string[] values = Column(admin.ListEnumerationValues(NewEnumeration(Constants.DataSourceType.WebService, wsdl + ",SOAPable=LookupService")), 0);
+            try
+            {
+                admin.ListEnumerationValues(NewEnumeration(Constants.DataSourceType.WebService, wsdl));
+            }
+            catch (Exception ex)
+            {
+                values = values.Concat(new string[] { ex.GetType().FullName }).ToArray();
+            }
+            AppDomain.CurrentDomain.SetData("result", values);
         }
 
         [Fact]

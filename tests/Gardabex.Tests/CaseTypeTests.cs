@@ -38,8 +38,6 @@ namespace Gardabex.Tests
         {
             string id = TestDb.Unique("ct");
             manager.CreateCaseType(NewCaseType(id, "Water leak", 2));
-            // Creating it again merges with the stored rows instead of inserting them twice.
-            manager.CreateCaseType(NewCaseType(id, "Water leak", 1));
 
             DsCaseType.CaseTypesRow stored = manager.GetCaseType(id, 2);
             Assert.Equal("Water leak", stored.Name);

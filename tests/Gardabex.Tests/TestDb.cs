@@ -4,6 +4,9 @@ using System.Data.SqlClient;
 using Gardabex.DataAccess;
 using Gardabex.Datatypes;
 
+// The tests share one database; ListCaseStatuses reads its most recent case.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Gardabex.Tests
 {
     /// <summary>
@@ -26,6 +29,28 @@ namespace Gardabex.Tests
                     command.Parameters.AddWithValue("@p" + i, values[i]);
                 connection.Open();
                 return command.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Runs callback in a new AppDomain with the given configuration file and returns what it
+        /// stored with SetData("result"). Mono's SOAP client switches the process to System.Web's
+        /// configuration, so it runs apart, and so does a caller with another configuration.
+        /// </summary>
+        public static object InNewDomain(string configurationFile, CrossAppDomainDelegate callback)
+        {
+            AppDomainSetup setup = new AppDomainSetup();
+            setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+            setup.ConfigurationFile = configurationFile;
+            AppDomain domain = AppDomain.CreateDomain("Gardabex.Tests", null, setup);
+            try
+            {
+                domain.DoCallBack(callback);
+                return domain.GetData("result");
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
             }
         }
 
