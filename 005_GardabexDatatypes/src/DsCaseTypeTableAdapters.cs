@@ -13,6 +13,7 @@ namespace Gardabex.Datatypes.DsCaseTypeTableAdapters
     public abstract class DsCaseTypeTableAdapter
     {
         private SqlDataAdapter adapter;
+        private SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["Gardabex"].ConnectionString);
         private string tableName;
         private bool clearBeforeFill = true;
 
@@ -46,7 +47,7 @@ namespace Gardabex.Datatypes.DsCaseTypeTableAdapters
             adapter.InsertCommand = insert;
             adapter.UpdateCommand = update;
             adapter.DeleteCommand = delete;
-            insert.Connection = update.Connection = delete.Connection = adapter.SelectCommand.Connection;
+            insert.Connection = update.Connection = delete.Connection = connection;
         }
 
         private static SqlParameter CreateParameter(string column, Type type, DataRowVersion version)
@@ -60,12 +61,7 @@ namespace Gardabex.Datatypes.DsCaseTypeTableAdapters
 
         protected SqlConnection Connection
         {
-            get
-            {
-                if (adapter != null)
-                    return adapter.SelectCommand.Connection;
-                return new SqlConnection(ConfigurationManager.ConnectionStrings["Gardabex"].ConnectionString);
-            }
+            get { return connection; }
         }
 
         public bool ClearBeforeFill

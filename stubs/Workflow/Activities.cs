@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Workflow.ComponentModel;
 using System.Workflow.Runtime;
 
@@ -24,12 +23,8 @@ namespace System.Workflow.Activities {
     }
 
     /// <summary>Thrown to the raiser of an event that no waiting activity of the instance can take.</summary>
-    [Serializable]
     public class EventDeliveryFailedException : SystemException {
-        public EventDeliveryFailedException() { }
         public EventDeliveryFailedException(string message) : base(message) { }
-        public EventDeliveryFailedException(string message, Exception innerException) : base(message, innerException) { }
-        protected EventDeliveryFailedException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 
     public class SequenceActivity : CompositeActivity {
@@ -111,9 +106,6 @@ namespace System.Workflow.Activities {
     }
 
     public class StateActivity : CompositeActivity {
-        public StateActivity() { }
-        public StateActivity(string name) : base(name) { }
-
         internal bool IsLeaf {
             get { foreach (Activity a in Activities) if (a is StateActivity) return false; return true; }
         }
@@ -137,7 +129,6 @@ namespace System.Workflow.Activities {
     /// to the WorkflowRuntime before adding local services to it.
     /// </summary>
     public class ExternalDataExchangeService {
-        private readonly List<object> services = new List<object>();
         internal WorkflowRuntime Runtime;
 
         public virtual void AddService(object service) {
@@ -148,12 +139,6 @@ namespace System.Workflow.Activities {
                 foreach (EventInfo ev in contract.GetEvents())
                     ev.AddEventHandler(service, Delegate.CreateDelegate(ev.EventHandlerType, new Sink(this, contract, ev.Name), handle));
             }
-            lock (services) services.Add(service);
-        }
-
-        public virtual object GetService(Type serviceType) {
-            lock (services) foreach (object s in services) if (serviceType.IsInstanceOfType(s)) return s;
-            return null;
         }
 
         private sealed class Sink {
@@ -183,7 +168,6 @@ namespace System.Workflow.Activities {
             runtime.GetWorkflow(instanceId);
         }
 
-        public Guid InstanceId { get { return instanceId; } }
         public WorkflowInstance WorkflowInstance { get { return runtime.GetWorkflow(instanceId); } }
         public StateMachineWorkflowActivity StateMachineWorkflow { get { return WorkflowInstance.Root; } }
         public StateActivity CurrentState { get { return WorkflowInstance.CurrentState; } }

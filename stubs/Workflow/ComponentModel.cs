@@ -47,8 +47,6 @@ namespace System.Workflow.ComponentModel {
 
     /// <summary>Names a member (Path, dotted) of the activity called Name in the same workflow.</summary>
     public sealed class ActivityBind {
-        public ActivityBind() { }
-        public ActivityBind(string name, string path) { Name = name; Path = path; }
         public string Name { get; set; }
         public string Path { get; set; }
 
@@ -92,9 +90,6 @@ namespace System.Workflow.ComponentModel {
     public class Activity : DependencyObject {
         internal Guid instanceId;
 
-        public Activity() { }
-        public Activity(string name) { Name = name; }
-
         public string Name { get; set; }
         public string Description { get; set; }
         public CompositeActivity Parent { get; internal set; }
@@ -126,7 +121,6 @@ namespace System.Workflow.ComponentModel {
         private readonly ActivityCollection activities;
 
         public CompositeActivity() { activities = new ActivityCollection(this); }
-        public CompositeActivity(string name) : this() { Name = name; }
 
         public ActivityCollection Activities { get { return activities; } }
         protected internal bool CanModifyActivities { get; set; }
@@ -153,10 +147,7 @@ namespace System.Workflow.ComponentModel {
 
     public sealed class WorkflowParameterBinding : DependencyObject {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(object), typeof(WorkflowParameterBinding));
-        public WorkflowParameterBinding() { }
-        public WorkflowParameterBinding(string parameterName) { ParameterName = parameterName; }
         public string ParameterName { get; set; }
-        public object Value { get { return GetValue(ValueProperty); } set { SetValue(ValueProperty, value); } }
     }
 
     public sealed class WorkflowParameterBindingCollection : KeyedCollection<string, WorkflowParameterBinding> {
@@ -170,7 +161,6 @@ namespace System.Workflow.ComponentModel {
 
         internal ActivityExecutionContext(WorkflowInstance instance) { this.instance = instance; }
 
-        public Activity Activity { get { return instance.Root; } }
         public object GetService(Type serviceType) { return instance.WorkflowRuntime.GetService(serviceType); }
 
         internal void Run(Activity activity) {

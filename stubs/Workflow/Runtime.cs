@@ -19,7 +19,6 @@ namespace System.Workflow.Runtime {
 
     public class WorkflowCompletedEventArgs : WorkflowEventArgs {
         internal WorkflowCompletedEventArgs(WorkflowInstance instance) : base(instance) { }
-        public Activity WorkflowDefinition { get { return WorkflowInstance.Root; } }
     }
 
     public class WorkflowTerminatedEventArgs : WorkflowEventArgs {
@@ -27,7 +26,7 @@ namespace System.Workflow.Runtime {
         public Exception Exception { get; private set; }
     }
 
-    public class WorkflowRuntime : IDisposable {
+    public class WorkflowRuntime {
         private readonly List<object> services = new List<object>();
         private readonly Dictionary<Guid, WorkflowInstance> instances = new Dictionary<Guid, WorkflowInstance>();
 
@@ -47,7 +46,6 @@ namespace System.Workflow.Runtime {
             lock (services) foreach (object s in services) if (serviceType.IsInstanceOfType(s)) return s;
             return null;
         }
-        public T GetService<T>() { return (T)GetService(typeof(T)); }
 
         public void StartRuntime() { IsStarted = true; }
 
@@ -58,8 +56,6 @@ namespace System.Workflow.Runtime {
             foreach (WorkflowInstance wi in all) wi.Stop();
             IsStarted = false;
         }
-
-        public void Dispose() { StopRuntime(); }
 
         /// <summary>Creates an instance of a StateMachineWorkflowActivity type; Start enters its initial state.</summary>
         public WorkflowInstance CreateWorkflow(Type workflowType) {
@@ -114,8 +110,6 @@ namespace System.Workflow.Runtime {
         public WorkflowRuntime WorkflowRuntime { get; private set; }
         internal StateMachineWorkflowActivity Root { get; private set; }
         internal StateActivity CurrentState { get { lock (sync) return current; } }
-
-        public Activity GetWorkflowDefinition() { return Root; }
 
         /// <summary>Enters the initial state on the calling thread (running its initialization).</summary>
         public void Start() {
