@@ -20,11 +20,19 @@ if ! (exec 3<>/dev/tcp/127.0.0.1/8732) 2>/dev/null; then
     > /tmp/gardabex-lookup.log 2>&1 < /dev/null &
   wait_port 8732
 fi
+# Stop the back end that an earlier start.sh started (its pid is in /tmp/gardabex-backend.pid).
+pidfile=/tmp/gardabex-backend.pid
+if [ -f $pidfile ] && grep -qs Gardabex.BackEnd.exe /proc/$(cat $pidfile)/cmdline; then
+  kill "$(cat $pidfile)"
+  for i in $(seq 100); do kill -0 "$(cat $pidfile)" 2>/dev/null || break; sleep 0.1; done
+fi
+rm -f $pidfile
 cd BackEnd/bin/Debug/net48
-pkill -f Gardabex.BackEnd.exe || true
 if [ "$1" = "--background" ]; then
   nohup mono Gardabex.BackEnd.exe > /tmp/gardabex-backend.log 2>&1 < /dev/null &
+  echo $! > $pidfile
   wait_port 8731
 else
+  echo $$ > $pidfile
   exec mono Gardabex.BackEnd.exe
 fi

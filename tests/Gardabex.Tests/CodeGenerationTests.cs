@@ -95,7 +95,7 @@ namespace Gardabex.Tests
         [Fact]
         public void GenerateCustomUserControlRejectsAControlTypeWithoutUIProperties()
         {
-            GardabexCodeGenerationException e = Assert.Throws<GardabexCodeGenerationException>(
+            GardabexException e = Assert.Throws<GardabexException>(
                 () => ControlsEngine().GenerateCustomUserControl(CaseType((int)Constants.NetControlType.CalendarControl)));
             Assert.Contains("CreateSetUIProperties This control type is not supported yet", e.Message);
             Assert.Empty(Directory.GetFiles(dir));

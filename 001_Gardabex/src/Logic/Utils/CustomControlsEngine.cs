@@ -37,7 +37,7 @@ namespace Gardabex.Logic.Utils
                 }
                 catch (Exception exc)
                 {
-                    throw new GardabexCodeGenerationException("Problems generating control file. Message:" + exc.Message, exc);
+                    throw new GardabexException("Problems generating control file. Message:" + exc.Message);
                 }
                 try
                 {
