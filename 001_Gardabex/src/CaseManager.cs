@@ -26,8 +26,11 @@ namespace Gardabex
                 try
                 {
                     ICaseServices channel = CreateChannelCaseServices();
-                    string instanceId = channel.OpenCase(newCase);
-                    return instanceId;
+                    using ((IClientChannel)channel)
+                    {
+                        string instanceId = channel.OpenCase(newCase);
+                        return instanceId;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -45,7 +48,8 @@ namespace Gardabex
                 try
                 {
                     ICaseServices channel = CreateChannelCaseServices();                    
-                    instanceId = channel.OpenCase(newCase);
+                    using ((IClientChannel)channel)
+                        instanceId = channel.OpenCase(newCase);
                 }
                 catch (Exception ex)
                 {
@@ -78,7 +82,8 @@ namespace Gardabex
                 try
                 {
                     ICaseServices channel = CreateChannelCaseServices();
-                    channel.UpdateCase(caseData, userName);
+                    using ((IClientChannel)channel)
+                        channel.UpdateCase(caseData, userName);
                 }
                 catch (Exception ex)
                 {
@@ -207,8 +212,11 @@ namespace Gardabex
                 try
                 { 
                     ITrackingServices channel = CreateChannelTrackingServices();
-                    DataTable possibleTransitions = channel.GetPossibleTransitions(workflowInstanceId);                    
-                    return possibleTransitions;
+                    using ((IClientChannel)channel)
+                    {
+                        DataTable possibleTransitions = channel.GetPossibleTransitions(workflowInstanceId);                    
+                        return possibleTransitions;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -224,8 +232,11 @@ namespace Gardabex
                     CaseDataAccess caseDataAccess = new CaseDataAccess();
                     string mostRecentWorkflowInstanceId = caseDataAccess.GetMostRecentValidWorkflowInstanceId();
                     ITrackingServices channel = CreateChannelTrackingServices();
-                    DataTable Statuses = channel.GetAllTransitions(mostRecentWorkflowInstanceId);                    
-                    return Statuses;
+                    using ((IClientChannel)channel)
+                    {
+                        DataTable Statuses = channel.GetAllTransitions(mostRecentWorkflowInstanceId);                    
+                        return Statuses;
+                    }
                 }
                 catch (Exception)
                 {
@@ -244,6 +255,8 @@ namespace Gardabex
             {
                 ChannelFactory<ICaseServices> cFact = new ChannelFactory<ICaseServices>("CaseServiceEndPoint");
                 ICaseServices channel = cFact.CreateChannel();
+                //the factory goes with its channel, which the caller closes after its call
+                ((IClientChannel)channel).Closed += delegate { cFact.Abort(); };
                 return channel;
             }
 
@@ -251,6 +264,7 @@ namespace Gardabex
             {
                 ChannelFactory<ITrackingServices> cFact = new ChannelFactory<ITrackingServices>("TrackingServiceEndPoint");
                 ITrackingServices channel = cFact.CreateChannel();
+                ((IClientChannel)channel).Closed += delegate { cFact.Abort(); };
                 return channel;
             }
 

@@ -51,6 +51,8 @@ namespace Gardabex
             {
                 CaseManager manager = new CaseManager();
                 DsCaseType.CaseTypesRow row = manager.GetCaseType(idcasetype, version);                
+                if (row == null)
+                    throw new ArgumentException("Invalid IDCaseType,Version, there is no Case Type with id: " + idcasetype + " and version " + version);
                 DsCaseType.CaseTypesDataTable table = (DsCaseType.CaseTypesDataTable)row.Table;
                 List<DsCaseType.CaseTypesRow> rowsToRemove = new List<DsCaseType.CaseTypesRow>();
                 foreach (DataRow tmp in table.Rows)

@@ -266,9 +266,8 @@ namespace Gardabex.DataAccess
     public void DeleteCaseTypes(string id, int version)
     {
         DsCaseTypeTableAdapters.CaseTypesTableAdapter atCaseTypes = new DsCaseTypeTableAdapters.CaseTypesTableAdapter();
-        // Only the id is passed. Every version of the case type is subject to DeleteCaseType, and
-        // the version argument is not used.
-        atCaseTypes.DeleteCaseType(id);
+        // Only this version of the case type is deleted; the others stay.
+        atCaseTypes.DeleteCaseType(id, version);
     }
 
      public void CreateCaseTypes(DsCaseType ds)

@@ -57,6 +57,7 @@ namespace Gardabex.DataAccess
             {
                 case "System.Double":
                     return DbType.Double;
+                case "System.DateTime":
                 case "System.Datetime":
                     return DbType.DateTime;
                 case "System.Int32":

@@ -88,12 +88,13 @@ namespace Gardabex.Datatypes.DsCaseTypeTableAdapters
         public CaseTypesTableAdapter() : base(new DsCaseType.CaseTypesDataTable()) { }
 
         /// <summary>
-        /// Deletes every version of a case type; the database deletes its groups and fields.
+        /// Deletes one version of a case type; the database deletes its groups and fields.
         /// </summary>
-        public int DeleteCaseType(string IDCaseType)
+        public int DeleteCaseType(string IDCaseType, int VersionNumber)
         {
-            SqlCommand command = new SqlCommand("DELETE FROM [CaseTypes] WHERE [IDCaseType] = @IDCaseType", Connection);
+            SqlCommand command = new SqlCommand("DELETE FROM [CaseTypes] WHERE [IDCaseType] = @IDCaseType AND [VersionNumber] = @VersionNumber", Connection);
             command.Parameters.Add("@IDCaseType", SqlDbType.NVarChar).Value = IDCaseType;
+            command.Parameters.Add("@VersionNumber", SqlDbType.Int).Value = VersionNumber;
             command.Connection.Open();
             try
             {

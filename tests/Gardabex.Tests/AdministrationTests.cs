@@ -166,6 +166,12 @@ namespace Gardabex.Tests
             enumeration.ParameterType2 = "System.String";
             field.Param2 = "%ta";
             Assert.Equal(new string[] { "Beta" }, Column(new DynamicDataAccess().ListCustomEnumeration(field, enumeration), 1));
+
+            enumeration.Expression = "SELECT Value, Label FROM LookupValues WHERE IDLookupTable=@table AND YEAR(@since) = 2026";
+            enumeration.ParameterName2 = "@since";
+            enumeration.ParameterType2 = "System.DateTime";
+            field.Param2 = "2026-12-14";
+            Assert.Equal(3, new DynamicDataAccess().ListCustomEnumeration(field, enumeration).Rows.Count);
         }
 
         [Fact]

@@ -52,8 +52,10 @@ namespace Gardabex.Tests
             Assert.Equal("Water leak v1", manager.GetCaseType(id, 1).Name);
 
             manager.DeleteCaseTypes(id, 1);
-            Assert.Null(manager.GetCaseType(id, 2));
-            Assert.Empty(manager.GetCaseTypes().CaseTypeFields.Select("IDCaseType='" + id + "'"));
+            Assert.Null(manager.GetCaseType(id, 1));
+            Assert.Equal("Water leak", manager.GetCaseType(id, 2).Name);
+            Assert.Empty(manager.GetCaseTypes().CaseTypeFields.Select("IDCaseType='" + id + "' AND VersionNumber=1"));
+            Assert.Equal(2, manager.GetCaseTypes().CaseTypeFields.Select("IDCaseType='" + id + "' AND VersionNumber=2").Length);
         }
 
         [Fact]

@@ -1,7 +1,11 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Web.UI.WebControls;
 using Gardabex.Datatypes;
 using Gardabex.Exceptions;
 using Gardabex.Logic.Utils;
@@ -92,6 +96,54 @@ namespace Gardabex.Tests
             Assert.DoesNotContain("<#", cs);
         }
 
+        private static TextBox TextBoxOf(object control, string name)
+        {
+            return (TextBox)control.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+        }
+
+        [Fact]
+        public void GeneratedControlReadsDatesDayFirstAndRefusesANonNumericNumber()
+        {
+            DsCaseType.CaseTypesRow caseType = CaseType((int)Constants.NetControlType.TextBox);
+            ControlsEngine().GenerateCustomUserControl(caseType);
+            // The controls that the .ascx declares, as ASP.NET adds them to the partial class.
+            string controls = "using System.Web.UI.WebControls; public partial class Road_Damage_2 { TextBox txtNotes = new TextBox(), txtDepth = new TextBox(), txtSince = new TextBox();"
+                + " DropDownList cmbZone = new DropDownList(); RequiredFieldValidator txtNotesValidator, txtDepthValidator; Panel pnlGrp7; }";
+            CompilerParameters parameters = new CompilerParameters(new string[] { "System.dll", "System.Data.dll", "System.Xml.dll", "System.Web.dll",
+                Path.Combine(Bin, "Gardabex.dll"), Path.Combine(Bin, "Gardabex.Datatypes.dll"), Path.Combine(Bin, "Gardabex.Exceptions.dll") });
+            parameters.GenerateInMemory = true;
+            CompilerResults compiled = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(parameters,
+                File.ReadAllText(dir + "Road_Damage_2.ascx.cs"), DatatypeEngine.CreateDatatypeSourceCode(caseType, Template("Datatype.cs.tpl"), true), controls);
+            Assert.False(compiled.Errors.HasErrors, string.Join("\n", compiled.Errors.Cast<CompilerError>().Select(x => x.ErrorText)));
+            object control = compiled.CompiledAssembly.CreateInstance("Road_Damage_2");
+            MethodInfo save = control.GetType().GetMethod("SaveControls");
+
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                TextBoxOf(control, "txtSince").Text = "14/12/2026";
+                TextBoxOf(control, "txtDepth").Text = "12";
+                object data = save.Invoke(control, null);
+                Assert.Equal(new DateTime(2026, 12, 14), data.GetType().GetField("Since").GetValue(data));
+                Assert.Equal(12, data.GetType().GetField("Depth").GetValue(data));
+                TextBoxOf(control, "txtSince").Text = "";
+                control.GetType().GetMethod("LoadControls").Invoke(control, null);
+                Assert.Equal("14/12/2026", TextBoxOf(control, "txtSince").Text);
+
+                TextBoxOf(control, "txtDepth").Text = "";
+                Assert.Equal(12, data.GetType().GetField("Depth").GetValue(save.Invoke(control, null)));
+                TextBoxOf(control, "txtDepth").Text = "twelve";
+                TargetInvocationException refused = Assert.Throws<TargetInvocationException>(() => save.Invoke(control, null));
+                Assert.IsType<GardabexException>(refused.InnerException);
+                Assert.Contains("Depth", refused.InnerException.Message);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         [Fact]
         public void GenerateCustomUserControlRejectsAControlTypeWithoutUIProperties()
         {
@@ -105,7 +157,7 @@ namespace Gardabex.Tests
         {
             return ExpressionTranslator.GenerateValidatorSourceCode(visible, "[PROFILE].Role == \"Admin\"",
                 "[CASE].[X].Location.Zone != [CASE].Village", "[TODAY]", CaseType(), Template("Datatype.cs.tpl"),
-                ExpressionTranslator.FileToString(Template("ExpressionValidator.cs.tpl")));
+                Template("ExpressionValidator.cs.tpl"));
         }
 
         [Fact]

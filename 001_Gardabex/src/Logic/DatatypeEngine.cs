@@ -127,7 +127,7 @@ namespace Gardabex.Logic
 
             private void StringToFile(string inputString, string filepath, Encoding loEncoding)
             {
-                StreamWriter lwriter = new StreamWriter(filepath, false);
+                StreamWriter lwriter = new StreamWriter(filepath, false, loEncoding);
                 lwriter.Write(inputString);
                 lwriter.Close();
             }

@@ -99,7 +99,7 @@ namespace Gardabex.Logic
                 string path = gardabexExpressionValidatorTemplate;
                 try
                 {
-                    string expressionValidatorCode = (string)path.Clone();
+                    string expressionValidatorCode = FileToString(path);
                     expressionValidatorCode = expressionValidatorCode.Replace("<#=ExtensionDataClassName#>", Utils.DatatypeEngine.CreateDatatypeClassName(caseType));
                     expressionValidatorCode = expressionValidatorCode.Replace("<#=ExtensionDataClass#>", Utils.DatatypeEngine.CreateDatatypeSourceCode(caseType,datatypeTemplatePath, false));
                     expressionValidatorCode = expressionValidatorCode.Replace("<#=VisibleExpression#>", ExpressionTranslator.SExprToCSharp(visibleExpr));

@@ -170,8 +170,12 @@ namespace Gardabex.Workflows.ActivityLibrary {
             SmtpClient client = new SmtpClient();
 
             // Send blocks until the server accepts the message, and any SMTP error faults the
-            // activity.
-            client.Send(message);
+            // activity. The message is disposed either way.
+            try {
+                client.Send(message);
+            } finally {
+                message.Dispose();
+            }
 
             // Closed means the activity finishes within this single call, because it schedules no
             // child work.

@@ -131,7 +131,7 @@ namespace Gardabex.Logic.Utils
                     || ((!inGroup) && field.IsIDCaseGroupNull()))
                 {
                     string temp = (string)region.Clone();
-                    string label = "<asp:Label ID=\"lbl" + field.Name + "\" runat=\"server\" Text=\"" + field.Label + "\"></asp:Label>";
+                    string label = "<asp:Label ID=\"lbl" + field.Name + "\" runat=\"server\" Text=\"" + System.Net.WebUtility.HtmlEncode(field.Label) + "\"></asp:Label>";
                     temp = temp.Replace("<?ssf label?>", label);
 
                     //render the most adequate control
@@ -342,7 +342,8 @@ namespace Gardabex.Logic.Utils
                 int tpControl = field.NETControlType;
                 //apply for multi options selector only
                 if (tpControl == (int)Gardabex.Datatypes.Constants.NetControlType.DropDownList
-                    || tpControl == (int)Gardabex.Datatypes.Constants.NetControlType.RadioButtonList)
+                    || tpControl == (int)Gardabex.Datatypes.Constants.NetControlType.RadioButtonList
+                    || tpControl == (int)Gardabex.Datatypes.Constants.NetControlType.CheckboxList)
                 {
 
                     sb.AppendLine("\t\t#region " + field.Name);
@@ -388,14 +389,18 @@ namespace Gardabex.Logic.Utils
             foreach (DsCaseType.CaseTypeFieldsRow field in caseType.GetCaseTypeFieldsRows())
             {
                 string controlValue = GetControlValueStatement(field);
+                string text = controlValue;
                 controlValue = SetProperCastToControl(field, controlValue);
+                //a value that does not parse is refused, an empty one keeps the property as it is
+                string catchCode = controlValue == text ? "\t\t} catch {}"
+                    : "\t\t} catch (Exception x" + field.Name + ") { if (" + text + ".Length > 0) throw new GardabexException(\"Value of field " + field.Name + " is not valid. Error:\"+x" + field.Name + ".Message,x" + field.Name + "); }";
                 //two option here:
                 //a) property in object is group-less
                 if (field.IsIDCaseGroupNull())
                 {
                     sb.AppendLine("\t\ttry {");
                     sb.AppendLine("\t\t\tobj." + field.Name + "=" + controlValue + ";");
-                    sb.AppendLine("\t\t} catch {}");
+                    sb.AppendLine(catchCode);
                 }
                 //datatype definition is grouped
                 else
@@ -404,7 +409,7 @@ namespace Gardabex.Logic.Utils
                     string parentName = field.CaseTypeGroupsRowParent.Name;
                     sb.AppendLine("\t\ttry {");
                     sb.AppendLine("\t\t\tobj." + parentName + "." + field.Name + "=" + controlValue + ";");
-                    sb.AppendLine("\t\t} catch {}");
+                    sb.AppendLine(catchCode);
                 }
 
             }
@@ -418,7 +423,8 @@ namespace Gardabex.Logic.Utils
             foreach (DsCaseType.CaseTypeFieldsRow field in caseType.GetCaseTypeFieldsRows())
             {
                 string controlValue = GetControlValueStatement(field);
-                string dtFormat = field.NETType.Equals("System.DateTime") ? ".ToString(\"dd/MM/yyyy\");" : ".ToString();";
+                string dtFormat = field.NETControlType == (int)Constants.NetControlType.CalendarControl ? ";"
+                    : field.NETType.Equals("System.DateTime") ? ".ToString(\"dd/MM/yyyy\", System.Globalization.CultureInfo.InvariantCulture);" : ".ToString();";
                 if (field.IsIDCaseGroupNull())
                 {
                     sb.AppendLine("\t\ttry {");
@@ -450,7 +456,7 @@ namespace Gardabex.Logic.Utils
                     break;
                 case "System.DateTime":
                     if (field.NETControlType == (int)Constants.NetControlType.TextBox)
-                        return "DateTime.Parse(" + controlValue + ")";
+                        return "DateTime.ParseExact(" + controlValue + ", \"d/M/yyyy\", System.Globalization.CultureInfo.InvariantCulture)";
                     break;
 
             }
@@ -516,6 +522,13 @@ namespace Gardabex.Logic.Utils
                     sb.AppendLine("\t\t\tcmb" + field.Name + ".DataSource = dt" + field.Name + ";");
                     sb.AppendLine("\t\t\tcmb" + field.Name + ".DataBind();");
                     break;
+                case (int)Gardabex.Datatypes.Constants.NetControlType.RadioButtonList:
+                    sb.AppendLine("\t\t\tDataTable dt" + field.Name + " = adm.ListEnumerationValues(type);");
+                    sb.AppendLine("\t\t\trbt" + field.Name + ".DataValueField = \"Value\";");
+                    sb.AppendLine("\t\t\trbt" + field.Name + ".DataTextField = \"Label\";");
+                    sb.AppendLine("\t\t\trbt" + field.Name + ".DataSource = dt" + field.Name + ";");
+                    sb.AppendLine("\t\t\trbt" + field.Name + ".DataBind();");
+                    break;
             }
 
             return sb.ToString();
@@ -564,13 +577,13 @@ namespace Gardabex.Logic.Utils
                     result = "rbt" + field.Name + ".SelectedValue";
                     break;
                 case (int)Gardabex.Datatypes.Constants.NetControlType.CheckboxList:
-                    result = "chk" + field.Name + ".CheckedValue";
+                    result = "chk" + field.Name + ".SelectedValue";
                     break;
                 case (int)Gardabex.Datatypes.Constants.NetControlType.DropDownList:
                     result = "cmb" + field.Name + ".SelectedValue";
                     break;
                 case (int)Gardabex.Datatypes.Constants.NetControlType.CalendarControl:
-                    result = "cnr" + field.Name + ".Value";
+                    result = "cnr" + field.Name + ".SelectedDate";
                     break;
                 default:
                     result = "txt" + field.Name + ".Text";
@@ -625,7 +638,7 @@ namespace Gardabex.Logic.Utils
             // Open file and replace contents by passing in
             // false for constructor's second parameter (default is false
             // for constructor as well).
-            StreamWriter writer = new StreamWriter(filepath, false);
+            StreamWriter writer = new StreamWriter(filepath, false, loEncoding);
             writer.Write(inputString);
             writer.Close();
         }
