@@ -630,9 +630,9 @@ namespace Gardabex.Workflows {
             // to Proposed.
             try {
                 Console.WriteLine("PersistCaseData_ExecuteCode");
-                CaseDataAccess ca_a = new CaseDataAccess();
+                CaseDataAccess ca = new CaseDataAccess();
                 CaseData cd = caseEvent.Case;
-                int newCaseId = ca_a.CreateCaseData(cd);
+                int newCaseId = ca.CreateCaseData(cd);
                 cd.IdTicket = newCaseId;
             }
             catch (Exception ex) {
@@ -753,8 +753,8 @@ namespace Gardabex.Workflows {
             // Any persistence failure is written to the event log and rethrown wrapped in
             // GardabexException, which faults the running activity.
             try {
-                CaseDataAccess ca_a = new CaseDataAccess();
-                ca_a.UpdateCaseData(data, userId);
+                CaseDataAccess ca = new CaseDataAccess();
+                ca.UpdateCaseData(data, userId);
             }
             catch (Exception ex) {
                 String exceptionMessage = "Persistence Problems on UpdateCaseData, inner exception message: " + ex.Message + "\n " + ex.StackTrace.ToString();

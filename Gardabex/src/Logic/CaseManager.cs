@@ -13,7 +13,7 @@ namespace Gardabex
     namespace Logic
     {
         /// <summary>
-        ///El case manager aglutina los mtodos necesarios para realizar operaciones con los casos
+        ///El case manager aglutina los métodos necesarios para realizar operaciones con los casos
         /// </summary>
         public class CaseManager
         {
@@ -240,10 +240,10 @@ namespace Gardabex
                 }
                 catch (Exception)
                 {
-                    DataTable th = new DataTable("CaseStatuses");  
-                    th.Columns.Add("value", System.Type.GetType("System.String"));  
-                    th.Columns.Add("label", System.Type.GetType("System.String"));  
-                    return th;
+                    DataTable statuses = new DataTable("CaseStatuses");  
+                    statuses.Columns.Add("value", System.Type.GetType("System.String"));  
+                    statuses.Columns.Add("label", System.Type.GetType("System.String"));  
+                    return statuses;
                 }
             }
 

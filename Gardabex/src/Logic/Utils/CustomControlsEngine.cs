@@ -24,9 +24,9 @@ namespace Gardabex.Logic.Utils
             DateTime lastWrite = GetLastWriteTime(ascxTemplate);
             int diff = DateTime.Compare(lastWrite, templateLastWrite);           
             bool fileExists = System.IO.File.Exists(csFilePath);
-            bool tpCode = fileExists && diff>0;
+            bool upToDate = fileExists && diff>0;
 
-            if (!tpCode )
+            if (!upToDate )
             {
                 string csControlCode;
                 string ascxCode;
@@ -199,13 +199,13 @@ namespace Gardabex.Logic.Utils
                 temp = temp.Replace("?ssf grp.id?", ssfGrpId);
 
                 //process tooltip
-                string tootip = "";
+                string tooltip = "";
                 if (!group.IsTooltipNull() && group.Tooltip.Trim().Length > 0)
                 {
-                    tootip = group.Tooltip;
+                    tooltip = group.Tooltip;
                 }
-                temp = temp.Replace("<?ssf grp.tooltip?>", tootip);
-                temp = temp.Replace("?ssf grp.tooltip?", tootip);
+                temp = temp.Replace("<?ssf grp.tooltip?>", tooltip);
+                temp = temp.Replace("?ssf grp.tooltip?", tooltip);
 
                 //render controls within this group
 
@@ -339,11 +339,11 @@ namespace Gardabex.Logic.Utils
 
             foreach (DsCaseType.CaseTypeFieldsRow field in caseType.GetCaseTypeFieldsRows())
             {
-                int tpControl = field.NETControlType;
+                int controlType = field.NETControlType;
                 //apply for multi options selector only
-                if (tpControl == (int)Gardabex.Datatypes.Constants.NetControlType.DropDownList
-                    || tpControl == (int)Gardabex.Datatypes.Constants.NetControlType.RadioButtonList
-                    || tpControl == (int)Gardabex.Datatypes.Constants.NetControlType.CheckboxList)
+                if (controlType == (int)Gardabex.Datatypes.Constants.NetControlType.DropDownList
+                    || controlType == (int)Gardabex.Datatypes.Constants.NetControlType.RadioButtonList
+                    || controlType == (int)Gardabex.Datatypes.Constants.NetControlType.CheckboxList)
                 {
 
                     sb.AppendLine("\t\t#region " + field.Name);
@@ -364,8 +364,8 @@ namespace Gardabex.Logic.Utils
 
                 }
                 //text controls get their default value
-                else if (tpControl == (int)Gardabex.Datatypes.Constants.NetControlType.TextBox
-                    || tpControl == (int)Gardabex.Datatypes.Constants.NetControlType.MultiLineTextbox)
+                else if (controlType == (int)Gardabex.Datatypes.Constants.NetControlType.TextBox
+                    || controlType == (int)Gardabex.Datatypes.Constants.NetControlType.MultiLineTextbox)
                 {
                     if (!field.IsDefaultValueNull() && field.DefaultValue.Length > 0)
                     {
