@@ -183,8 +183,7 @@ namespace Gardabex.DataAccess
         public DataTable ExecuteParameterlessSelect(string select)
         {
             Database db = DatabaseFactory.CreateDatabase("Gardabex");
-            string sqlCommand = select;
-            System.Data.Common.DbCommand dbCommand = db.GetSqlStringCommand(sqlCommand);
+            System.Data.Common.DbCommand dbCommand = db.GetSqlStringCommand(select);
 
             DataSet ds = db.ExecuteDataSet(dbCommand);
             return ds.Tables[0];
@@ -229,8 +228,7 @@ namespace Gardabex.DataAccess
             try{
                 if (reader.Read())
                 {
-                    string  res = reader.GetString(0);
-                    return res;
+                    return reader.GetString(0);
                 }
                 else
                 {

@@ -87,8 +87,7 @@ namespace Gardabex.DataAccess
       {
         // The value is parsed from its text, so any numeric scalar type the procedure returns is
         // accepted.
-        int resultId = int.Parse(result.ToString());
-        return resultId;
+        return int.Parse(result.ToString());
       }
       else
       {
@@ -178,8 +177,7 @@ namespace Gardabex.DataAccess
       object result = db.ExecuteScalar(dbCommand);
       if (result != null)
       {
-        int resultId = int.Parse(result.ToString());
-        return resultId;
+        return int.Parse(result.ToString());
       }
       else
       {
@@ -204,8 +202,7 @@ namespace Gardabex.DataAccess
       // id.
       if (result != null)
       {
-        string resultstr = result.ToString();
-        return resultstr;
+        return result.ToString();
       }
       else
       {

@@ -46,8 +46,7 @@ namespace Gardabex.DataAccess
             {
                 return DBNull.Value;
             }
-            Object res = Convert.ChangeType(text, t);
-            return res;
+            return Convert.ChangeType(text, t);
         }
 
         private DbType GetDbType(String nettype)

@@ -28,8 +28,7 @@ namespace Gardabex
                     ICaseServices channel = CreateChannelCaseServices();
                     using ((IClientChannel)channel)
                     {
-                        string instanceId = channel.OpenCase(newCase);
-                        return instanceId;
+                        return channel.OpenCase(newCase);
                     }
                 }
                 catch (Exception ex)
@@ -214,8 +213,7 @@ namespace Gardabex
                     ITrackingServices channel = CreateChannelTrackingServices();
                     using ((IClientChannel)channel)
                     {
-                        DataTable possibleTransitions = channel.GetPossibleTransitions(workflowInstanceId);                    
-                        return possibleTransitions;
+                        return channel.GetPossibleTransitions(workflowInstanceId);
                     }
                 }
                 catch (Exception ex)
@@ -234,8 +232,7 @@ namespace Gardabex
                     ITrackingServices channel = CreateChannelTrackingServices();
                     using ((IClientChannel)channel)
                     {
-                        DataTable Statuses = channel.GetAllTransitions(mostRecentWorkflowInstanceId);                    
-                        return Statuses;
+                        return channel.GetAllTransitions(mostRecentWorkflowInstanceId);
                     }
                 }
                 catch (Exception)

@@ -66,11 +66,9 @@ namespace Gardabex
 
                 StringBuilder sb = new StringBuilder();
                 StringWriter sw = new StringWriter(sb);
-                ((DataTable)row.Table).DataSet.WriteXml(sw, XmlWriteMode.IgnoreSchema);
+                row.Table.DataSet.WriteXml(sw, XmlWriteMode.IgnoreSchema);
 
-                string xmldata = sb.ToString();
-
-                return xmldata;
+                return sb.ToString();
             }
         }
 

@@ -130,7 +130,7 @@ namespace Gardabex.Logic.Utils
                 if ((inGroup && !field.IsIDCaseGroupNull() && field.IDCaseGroup == idGroup)
                     || ((!inGroup) && field.IsIDCaseGroupNull()))
                 {
-                    string temp = (string)region.Clone();
+                    string temp = region;
                     string label = "<asp:Label ID=\"lbl" + field.Name + "\" runat=\"server\" Text=\"" + System.Net.WebUtility.HtmlEncode(field.Label) + "\"></asp:Label>";
                     temp = temp.Replace("<?ssf label?>", label);
 
@@ -186,7 +186,7 @@ namespace Gardabex.Logic.Utils
 
             foreach (DsCaseType.CaseTypeGroupsRow group in customGroups)
             {
-                string temp = (string)region.Clone();
+                string temp = region;
                 //well process the label i choose to do it in different ways
                 //since i am not sure which one is the definitive
                 string label = group.Label;

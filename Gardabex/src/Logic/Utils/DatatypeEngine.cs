@@ -22,10 +22,9 @@ namespace Gardabex.Logic
             {
 
 
-                string path = datatypeTemplatePath;
                 try
                 {
-                    string datatypeCode = FileToString(path);
+                    string datatypeCode = FileToString(datatypeTemplatePath);
                     datatypeCode = datatypeCode.Replace("<#DatatypeName#>", CreateDatatypeClassName(caseType));
                     datatypeCode = datatypeCode.Replace("<#ExtensionDataProperties#>", CreateExtensionProperties(caseType));
                     datatypeCode = datatypeCode.Replace("<#ExtensionDataClasses#>", CreateExtensionClasses(caseType));
@@ -46,8 +45,7 @@ namespace Gardabex.Logic
             }
             public void GenerateDatatype(DsCaseType.CaseTypesRow caseType)
             {
-                string srcOutputPath = this.SrcOutputPath;
-                string outputFileName = srcOutputPath + CreateDatatypeFileName(caseType);
+                string outputFileName = this.SrcOutputPath + CreateDatatypeFileName(caseType);
                 string datatypeCode = this.CreateDatatypeSourceCode(caseType);
                 StringToFile(datatypeCode, outputFileName, System.Text.Encoding.Default);
                 SetLastWriteTime("default");

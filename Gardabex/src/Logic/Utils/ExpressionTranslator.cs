@@ -12,7 +12,7 @@ namespace Gardabex.Logic
 
             public static string CSharpToSExpr(string csharpExpr)
             {
-                string sExpr = (string)csharpExpr.Clone();
+                string sExpr = csharpExpr;
                 sExpr = sExpr.Replace("currentCase.CaseStatus", "[STATUS]");
                 sExpr = sExpr.Replace("currentCase", "[CASE]");
                 sExpr = sExpr.Replace("customData", "[CASE].[X]");
@@ -35,7 +35,7 @@ namespace Gardabex.Logic
 
             public static string SExprToCSharp(string sExpr)
             {
-                string csharpExpr = (string)sExpr.Clone();
+                string csharpExpr = sExpr;
 
                 if (csharpExpr.IndexOf("[status]", StringComparison.OrdinalIgnoreCase) >= 0)
                     csharpExpr = ReplaceIgnoreCase(csharpExpr,"[status]", "currentCase.CaseStatus");
@@ -64,7 +64,7 @@ namespace Gardabex.Logic
 
             public static string ReplaceIgnoreCase(string text, string oldString, string newString)
             {
-                string result = (string)text.Clone();
+                string result = text;
                 int index = result.IndexOf(oldString, StringComparison.OrdinalIgnoreCase);
                 while (index >= 0)
                 {
@@ -96,10 +96,9 @@ namespace Gardabex.Logic
                 string datatypeTemplatePath,
                 string gardabexExpressionValidatorTemplate)
             {                
-                string path = gardabexExpressionValidatorTemplate;
                 try
                 {
-                    string expressionValidatorCode = FileToString(path);
+                    string expressionValidatorCode = FileToString(gardabexExpressionValidatorTemplate);
                     expressionValidatorCode = expressionValidatorCode.Replace("<#=ExtensionDataClassName#>", Utils.DatatypeEngine.CreateDatatypeClassName(caseType));
                     expressionValidatorCode = expressionValidatorCode.Replace("<#=ExtensionDataClass#>", Utils.DatatypeEngine.CreateDatatypeSourceCode(caseType,datatypeTemplatePath, false));
                     expressionValidatorCode = expressionValidatorCode.Replace("<#=VisibleExpression#>", ExpressionTranslator.SExprToCSharp(visibleExpr));
@@ -132,9 +131,7 @@ namespace Gardabex.Logic
                 compilerParams.GenerateInMemory = true;
                 compilerParams.TreatWarningsAsErrors = false;
 
-                TempFileCollection result = new TempFileCollection();
-                CompilerResults cr = new CompilerResults(result);
-                cr = icc.CompileAssemblyFromSource(compilerParams, sourcecode);
+                CompilerResults cr = icc.CompileAssemblyFromSource(compilerParams, sourcecode);
                 return cr.Errors;
             }
 
