@@ -11,7 +11,7 @@ using Xunit;
 namespace Gardabex.Tests
 {
     /// <summary>
-    /// The case jobs that go through the back end (scripts/start.sh starts it).
+    /// The case operations that go through the back end (scripts/start.sh starts it).
     /// </summary>
     public class BackEndTests
     {

@@ -10,7 +10,7 @@ using Gardabex.Datatypes;
 namespace Gardabex.Tests
 {
     /// <summary>
-    /// Test data in the database that scripts/start-db.sh loads: rows that no job of the code
+    /// Test data in the database that scripts/start-db.sh loads: rows that no operation of the code
     /// writes, and cases stored the way the workflow stores them.
     /// </summary>
     internal static class TestDb
