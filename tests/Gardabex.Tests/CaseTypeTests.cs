@@ -27,8 +27,8 @@ namespace Gardabex.Tests
                 int group = NewGroupId();
                 ds.CaseTypes.Rows.Add(id, version, name);
                 ds.CaseTypeGroups.Rows.Add(group, id, version, "Address", "Where");
-                ds.CaseTypeFields.Rows.Add(id, version, "Street", group, "Street", "System.String", 1);
-                ds.CaseTypeFields.Rows.Add(id, version, "Floor", null, "Floor", "System.Int32", 1);
+                ds.CaseTypeFields.Rows.Add(id, version, "Street", group, "Street", "System.String", (int)Constants.NetControlType.TextBox);
+                ds.CaseTypeFields.Rows.Add(id, version, "Floor", null, "Floor", "System.Int32", (int)Constants.NetControlType.TextBox);
             }
             return ds;
         }

@@ -29,9 +29,9 @@ namespace Gardabex.Tests
             DsCaseType ds = new DsCaseType();
             ds.CaseTypes.Rows.Add("RD", 2, "Road Damage");
             ds.CaseTypeGroups.Rows.Add(7, "RD", 2, "Location", "Where", "Place of the damage", "currentCase.CaseStatus != \"Solved\"", null);
-            ds.CaseTypeFields.Rows.Add("RD", 2, "Notes", null, "Notes", "System.String", 6, null, null, null, null, "true", null);
-            ds.CaseTypeFields.Rows.Add("RD", 2, "Depth", null, "Depth (cm)", "System.Int32", 1, null, "In cm", "currentCase.Priority == \"High\"", null, null, "\"0\"");
-            ds.CaseTypeFields.Rows.Add("RD", 2, "Zone", 7, "Zone", "System.String", 2, 3, null, null, "customData.Depth > 10", null, null);
+            ds.CaseTypeFields.Rows.Add("RD", 2, "Notes", null, "Notes", "System.String", (int)Constants.NetControlType.MultiLineTextbox, null, null, null, null, "true", null);
+            ds.CaseTypeFields.Rows.Add("RD", 2, "Depth", null, "Depth (cm)", "System.Int32", (int)Constants.NetControlType.TextBox, null, "In cm", "currentCase.Priority == \"High\"", null, null, "\"0\"");
+            ds.CaseTypeFields.Rows.Add("RD", 2, "Zone", 7, "Zone", "System.String", (int)Constants.NetControlType.DropDownList, 3, null, null, "customData.Depth > 10", null, null);
             if (extraControlType != 0)
                 ds.CaseTypeFields.Rows.Add("RD", 2, "Since", null, "Since", "System.DateTime", extraControlType, null, null, null, null, null, null);
             return (DsCaseType.CaseTypesRow)ds.CaseTypes.Rows[0];
